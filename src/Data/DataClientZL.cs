@@ -1,0 +1,6 @@
+namespace Data
+{
+    internal abstract partial class DataClientZL : DataClient
+    {
+    }
+}

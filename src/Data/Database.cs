@@ -1,0 +1,6 @@
+namespace Data
+{
+    internal abstract class Database
+    {
+    }
+}

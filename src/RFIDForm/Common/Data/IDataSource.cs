@@ -1,0 +1,7 @@
+namespace RFIDForm.Common.Data
+{
+    public interface IDataSource
+    {
+        ModuleObj getRemoteData(string key);
+    }
+}

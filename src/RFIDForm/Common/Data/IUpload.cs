@@ -1,0 +1,7 @@
+namespace RFIDForm.Common.Data
+{
+    public interface IUpload
+    {
+        void upload(ModuleObj obj, CustomerConfig config);
+    }
+}
