@@ -177,7 +177,7 @@ public class ApiClient
         var merge = new StringBuilder();
         if (_api.NotEmpty())
         {
-            var a = _api.AssureEnds("/") + "/";
+            var a = _api.AssureEnds("/");
             merge.Append(a);
         }
 

@@ -26,7 +26,7 @@ namespace Data
         {
             switch (Config.User)
             {
-                case "DC": return new DataClientDC();
+                case "DC": return new DataClientDCSH();
                 case "DCSH": return new DataClientDCSH();
                 case "XS": return new DataClientXS();
                 case "ZL": return new DataClientZL4();

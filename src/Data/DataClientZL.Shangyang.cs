@@ -11,9 +11,9 @@ namespace Data
         public static class Shangyang
         {
             /// <summary>
-            /// 数据服务器所在 IP.
+            /// 数据服务器所在地址，来自配置文件.
             /// </summary>
-            public const string ServerHost = "10.11.32.101";
+            public static string ServerHost => Config.DataClient?.ServerHost;
 
             public static ModuleObj GetLotEDPByLotID(string lotID)
             {

@@ -24,7 +24,7 @@ left join df_bom_basic bom on bom.bomid = wo.bomid
 where m.module_id = '" + safeSn + @"'
 order by iv.test_datetime desc
 ";
-            using (var db = new MySql("192.168.0.174", "js_mes", "root", "<DB_PASSWORD>"))
+            using (var db = new MySql(Config.DataClient?.ServerHost, "js_mes", "root", "<DB_PASSWORD>"))
             {
                 using (var query = db.Query(sql))
                 {

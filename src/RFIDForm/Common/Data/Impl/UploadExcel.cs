@@ -61,7 +61,7 @@ namespace RFIDForm.Common.Data.Impl
                 worksheet.Cells[rows + 1, 14].Value = obj.ModuleID;
                 worksheet.Cells[rows + 1, 15].Value = config.IECDate;
                 worksheet.Cells[rows + 1, 16].Value = config.IECProvider;
-                worksheet.Cells[rows + 1, 17].Value = obj.Isc;
+                worksheet.Cells[rows + 1, 17].Value = config.ISO9001;
                 worksheet.Cells[rows + 1, 18].Value = config.BIS;
                 worksheet.Cells[rows + 1, 19].Value = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
