@@ -11,8 +11,6 @@ namespace RFIDForm.Tests
     /// <summary>The dialogs kept from other versions, opened as their own callers would.</summary>
     public class DialogTests
     {
-        private static T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];
-
         [Fact]
         public void ImageFormScalesAnImageWiderThanTheScreen()
         {
@@ -22,7 +20,7 @@ namespace RFIDForm.Tests
             using (var form = new ImageForm(new Item(7, "JS2612010001", file)))
             {
                 Assert.Equal("JS2612010001", form.Text);
-                Assert.Equal(new Size(screen.Width, screen.Height / 2), Find<PictureBox>(form, "pictureBox1").Image.Size);
+                Assert.Equal(new Size(screen.Width, screen.Height / 2), Stands.Find<PictureBox>(form, "pictureBox1").Image.Size);
             }
         }
 
@@ -33,10 +31,10 @@ namespace RFIDForm.Tests
             using (var form = new ItemForm(item))
             {
                 form.Show();
-                Assert.Equal("a.txt\tb.txt", Find<TextBox>(form, "textBoxOption").Text);
-                Find<TextBox>(form, "textBoxName").Text = "printer";
-                Find<TextBox>(form, "textBoxOption").Text = "c.txt\td.txt";
-                Find<Button>(form, "buttonOK").PerformClick();
+                Assert.Equal("a.txt\tb.txt", Stands.Find<TextBox>(form, "textBoxOption").Text);
+                Stands.Find<TextBox>(form, "textBoxName").Text = "printer";
+                Stands.Find<TextBox>(form, "textBoxOption").Text = "c.txt\td.txt";
+                Stands.Find<Button>(form, "buttonOK").PerformClick();
             }
             Assert.Equal("printer", item.name);
             Assert.Equal(new[] { "c.txt", "d.txt" }, item.options);

@@ -10,12 +10,10 @@ namespace RFIDForm.Tests
 {
     public class MainFormTests
     {
-        private static T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];
-
         /// <summary>Runs the window's messages until the status line says what is awaited.</summary>
         private static void AwaitStatus(Form form, string status)
         {
-            var label = Find<Label>(form, "labelStatus");
+            var label = Stands.Find<Label>(form, "labelStatus");
             var watch = Stopwatch.StartNew();
             while (!label.Text.StartsWith(status) && watch.ElapsedMilliseconds < 15000)
             {
@@ -36,14 +34,14 @@ namespace RFIDForm.Tests
                 form.Show();
                 AwaitStatus(form, "设备已连接。");
 
-                Find<TextBox>(form, "textBoxBarcode").Text = expected[0];
-                Find<Button>(form, "buttonWrite").PerformClick();
+                Stands.Find<TextBox>(form, "textBoxBarcode").Text = expected[0];
+                Stands.Find<Button>(form, "buttonWrite").PerformClick();
                 AwaitStatus(form, "已写入。");
                 Assert.Contains($"report ZL3 {expected[0]} 0", Stands.MesOutput);
 
-                var grid = Find<PropertyGrid>(form, "propertyGridModule");
+                var grid = Stands.Find<PropertyGrid>(form, "propertyGridModule");
                 grid.SelectedObject = null;
-                Find<Button>(form, "buttonRead").PerformClick();
+                Stands.Find<Button>(form, "buttonRead").PerformClick();
                 AwaitStatus(form, "已读取。");
                 var shown = (ModuleObj)grid.SelectedObject;
                 Assert.Equal(expected[0], shown.ModuleID);
@@ -51,8 +49,8 @@ namespace RFIDForm.Tests
                 Assert.Equal(double.Parse(expected[4]), shown.Pmax);
                 Assert.Contains($"report ZL3 {expected[0]} 1", Stands.MesOutput);
 
-                Find<TextBox>(form, "textBoxBarcode").Text = "";
-                Find<Button>(form, "buttonWrite").PerformClick();
+                Stands.Find<TextBox>(form, "textBoxBarcode").Text = "";
+                Stands.Find<Button>(form, "buttonWrite").PerformClick();
                 AwaitStatus(form, "没有指定条码。");
                 form.Close();
             }

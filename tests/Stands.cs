@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Windows.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -20,13 +21,21 @@ namespace RFIDForm.Tests
         private static readonly Lazy<int> mesPort = new Lazy<int>(() =>
         {
             Console.SetOut(TextWriter.Synchronized(output));
+            var port = FreePort();
+            Mes.Program.Start(port);
+            return port;
+        });
+
+        public static int FreePort()
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Mes.Program.Start(port);
             return port;
-        });
+        }
+
+        public static T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];
 
         public static string ConfigFile => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.json");
 

@@ -21,7 +21,6 @@ namespace Apewer.Source
             var query = new Query();
             try
             {
-                if (_connection.State != ConnectionState.Open) _connection.Open();
                 using (var adapter = new MySqlDataAdapter(sql, _connection)) adapter.Fill(query.Table);
                 query.Success = true;
             }
