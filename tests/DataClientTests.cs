@@ -31,7 +31,11 @@ namespace RFIDForm.Tests
             Assert.Equal(Number(expected[7]), module.Vpm, 6);
             Assert.Equal(Number(expected[8]), module.Ipm, 6);
             Assert.Equal(Number(expected[9]), module.FF, 6);
-            if (user == "DCSH" || user == "XS") Assert.Equal(DateTime.Parse(expected[2], CultureInfo.InvariantCulture), module.ModuleDate);
+            if (user == "DCSH" || user == "XS")
+            {
+                Assert.Equal(DateTime.Parse(expected[2], CultureInfo.InvariantCulture), module.ModuleDate);
+                Assert.Equal(DateTime.Parse(expected[2], CultureInfo.InvariantCulture), module.CellDate);
+            }
             if (user == "ZL4" || user == "ZL" || user == "XS") Assert.Equal(expected[3], module.Identity);
 
             client.OnWritten(module);

@@ -121,7 +121,7 @@ namespace Mes
                         status = "success",
                         data = new
                         {
-                            ModuleID = module[0], ProductType = module[1], ModuleDate = DateTime.Parse(module[2], c), Identity = module[3],
+                            ModuleID = module[0], ProductType = module[1], ModuleDate = DateTime.Parse(module[2], c), CellDate = DateTime.Parse(module[2], c), Identity = module[3],
                             Pmax = double.Parse(module[4], c), Voc = double.Parse(module[5], c), Isc = double.Parse(module[6], c),
                             Vpm = double.Parse(module[7], c), Ipm = double.Parse(module[8], c), FF = double.Parse(module[9], c),
                         },
