@@ -48,7 +48,7 @@ public class ApiClient
         // ticket.
         if (_ticket != null)
         {
-            var ticket = _ticket.Invoke().EncodeUrl();
+            var ticket = _ticket.Invoke();
             if (ticket.NotEmpty() && data["ticket"].IsEmpty()) data["ticket"] = ticket;
         }
 
@@ -141,7 +141,7 @@ public class ApiClient
         // ticket.
         if (_ticket != null)
         {
-            var ticket = _ticket.Invoke().EncodeUrl();
+            var ticket = _ticket.Invoke();
             if (ticket.NotEmpty() && args["ticket"].IsEmpty()) args["ticket"] = ticket;
         }
 

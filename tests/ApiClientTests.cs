@@ -42,13 +42,13 @@ namespace RFIDForm.Tests
         [Fact]
         public void GetPostAndUploadSendTheirRequestAndParseTheReply()
         {
-            var client = new ApiClient($"http://127.0.0.1:{port}/api", () => "T1");
+            var client = new ApiClient($"http://127.0.0.1:{port}/api", () => "T+1/=");
             const string ok = "{\"status\":\"success\",\"message\":\"done\",\"data\":{\"sn\":\"JS2612010001\",\"pmax\":590.12}}";
 
             var served = Serve(200, ok);
             var response = client.Get("module", "get", new TextSet(false) { ["sn"] = "JS 01" });
             served.Wait();
-            Assert.Equal("/api/module/get?sn=JS%2001&ticket=T1", url);
+            Assert.Equal("/api/module/get?sn=JS%2001&ticket=T%2B1%2F%3D", url);
             Assert.Equal("success", response.Status);
             Assert.Equal("done", response.Message);
             Assert.Equal("JS2612010001", response.Data["sn"]);
@@ -59,13 +59,13 @@ namespace RFIDForm.Tests
             served.Wait();
             Assert.Equal("/api/module/save", url);
             Assert.Equal("application/json", contentType);
-            Assert.Equal("{\"application\":\"module\",\"function\":\"save\",\"ticket\":\"T1\",\"data\":{\"sn\":\"JS2612010001\"}}", body);
+            Assert.Equal("{\"application\":\"module\",\"function\":\"save\",\"ticket\":\"T+1/=\",\"data\":{\"sn\":\"JS2612010001\"}}", body);
             Assert.Equal("success", response.Status);
 
             served = Serve(200, ok);
             response = client.Upload("file", "put", new TextSet(false) { ["name"] = "log" }, Encoding.UTF8.GetBytes("bytes"));
             served.Wait();
-            Assert.Equal("/api/file/put?name=log&ticket=T1", url);
+            Assert.Equal("/api/file/put?name=log&ticket=T%2B1%2F%3D", url);
             Assert.Equal("application/octet-stream", contentType);
             Assert.Equal("bytes", body);
             Assert.Equal("done", response.Message);

@@ -37,7 +37,11 @@ namespace RFIDForm
                 int height = pictureBox1.Image.Size.Height;
 
                 if (CheckImageSize(ref width, ref height))
-                    pictureBox1.Image = (Image)new Bitmap(pictureBox1.Image, new Size(width, height));
+                {
+                    var original = pictureBox1.Image;
+                    pictureBox1.Image = (Image)new Bitmap(original, new Size(width, height));
+                    original.Dispose();
+                }
 
                 pictureBox1.Size = new Size(width, height);
                 this.Width = width;

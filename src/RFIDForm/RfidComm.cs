@@ -182,7 +182,7 @@ namespace RFIDForm
             if (!comm.ReadBytes(ref rxBytes))
                 return false;
 
-            if (rxBytes[0] != SOH)
+            if (rxBytes.Length < 2 || rxBytes[0] != SOH)
             {
                 dataRx.id = RX_ID_ERROR_READ;
                 return false;

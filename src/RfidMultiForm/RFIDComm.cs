@@ -188,13 +188,14 @@ namespace RfidMultiForm
 			//新しいメッセージをResive bufferに追加
 			if(!comm.IsOpen) return false;
 			// Reads chunks until one holds the end of the message. The length comes from bytes 1–2
-			// of each chunk, and trailing zeros are stripped; e.g. length 33 with chunks of 20 and
-			// 13 bytes appends 20, then breaks on the 13.
+			// of the first chunk; e.g. length 33 with chunks of 20 and 13 bytes appends 20, then
+			// breaks on the 13.
 			while(true){
 				if (!comm.ReadBytes(ref rBytes)) return false;
-				if(rBytes.Length < 3) return false;
-				length = BitConverter.ToUInt16(rBytes,1);
-				rBytes = this.ChopBytes(rBytes);
+				if(counter == 0){
+					if(rBytes.Length < 3) return false;
+					length = BitConverter.ToUInt16(rBytes,1);
+				}
 				if(length  <= rBytes.Length + counter) break;
 				for(int i = 0; i < rBytes.Length; i++){
 					rxBytes[counter + i] = rBytes[i];
@@ -206,10 +207,10 @@ namespace RfidMultiForm
 				rxBytes[counter +i] = rBytes[i];
 			}
 	 
-			rxBytes = this.ChopBytes(rxBytes);
+			Array.Resize(ref rxBytes, length);
 
 			// RX Bufferの解析
-			if(rxBytes.Length < 6) {return false;}
+			if(rxBytes.Length < 7) {return false;}
 			// A flag of 0x10 marks an error reply and returns false.
 			commandFlag = rxBytes[5];
 			if(rxBytes[0] != SOH) {return false;}

@@ -138,14 +138,19 @@ namespace RfidMultiForm
 
             // ポート情報の入力
             dcb = new DCB();
+            dcb.DCBLength = sizeof(DCB);
             dcb.BaudRate = baudRate;
             dcb.ByteSize = 8;
-            dcb.fBitFields = 0;
+            dcb.fBitFields = 1;     // fBinary
             dcb.Parity = 0;
             dcb.StopBits = 0;
             fixed (DCB* pDcb = &dcb)
             {
-                SetCommState(hComm, pDcb);
+                if (SetCommState(hComm, pDcb) == 0)
+                {
+                    CloseHandle(hComm);
+                    return false;
+                }
             }
 
             // タイムアウト
@@ -156,7 +161,11 @@ namespace RfidMultiForm
             commTimeOuts.WriteTotalTimeoutConstant = 50;
             fixed (COMMTIMEOUTS* pTimeouts = &commTimeOuts)
             {
-                SetCommTimeouts(hComm, pTimeouts);
+                if (SetCommTimeouts(hComm, pTimeouts) == 0)
+                {
+                    CloseHandle(hComm);
+                    return false;
+                }
             }
 
             openFlag = true;
