@@ -15,7 +15,7 @@ namespace RFIDForm.Tests
             {
                 var root = Config.Load(true);
                 Assert.Equal("DCSH", root.User);
-                Assert.Equal(1, Config.DeivceType);
+                Assert.Equal(1, Config.DeviceType);
                 Assert.Equal("RFID01", Config.DataClient.RfidNo);
 
                 root.User = "ZL3";

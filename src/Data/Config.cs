@@ -51,7 +51,7 @@ namespace Data
         /// <summary>
         /// RFID 设备类型。
         /// </summary>
-        public static int DeivceType => _root.CardReaderType;
+        public static int DeviceType => _root.CardReaderType;
 
         /// <summary>
         /// 数据服务器。

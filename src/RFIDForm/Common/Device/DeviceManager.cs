@@ -28,7 +28,7 @@ namespace RFIDForm.Common.Device
         {
             if (mDeviceServer == null)
             {
-                switch (Config.DeivceType)
+                switch (Config.DeviceType)
                 {
                     case DeviceType.CP210x:
                         mDeviceServer = new CP210x();
