@@ -106,13 +106,13 @@ public class ApiClient
         j.SetProperty("data", Json.From(data, false, 8, true));
 
         string u = url.ToString();              // URL.
-        byte[] data2 = j.ToString().Bytes();    // 数据内容.
+        byte[] body = j.ToString().Bytes();     // 数据内容.
 
         var client = new Apewer.Network.HttpClient();
         client.Method = HttpMethod.POST;        // 请求方式.
         client.Url = MergeUrl(u);               // 请求 URL.
         client.RequestContentType = "application/json";
-        client.RequestData = data2;             // 数据内容.
+        client.RequestData = body;              // 数据内容.
 
         // 请求.
         return Request(client, headers, timeout);

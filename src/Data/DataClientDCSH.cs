@@ -36,14 +36,14 @@ namespace Data
                 },
             };
 
-            TextSet host = new TextSet(false);
-            host["senderId"] = "PVMSender";
-            host["transcationId"] = transcationId;
-            host["messageName"] = messageName;
-            host["requestMessage"] = Json.From(requestBody, false, -1, false).ToString();  // 请求报文.
-            host["timeOut"] = "10000";
+            TextSet form = new TextSet(false);
+            form["senderId"] = "PVMSender";
+            form["transcationId"] = transcationId;
+            form["messageName"] = messageName;
+            form["requestMessage"] = Json.From(requestBody, false, -1, false).ToString();  // 请求报文.
+            form["timeOut"] = "10000";
             var url = $"http://{serverHost}/esbrest/RestService/postrequest";    // 请求的地址.
-            var data = HttpClient.MergeForm(host);          // 数据需要转化为 URL 查询参数格式.
+            var data = HttpClient.MergeForm(form);          // 数据需要转化为 URL 查询参数格式.
 
             // 发送请求.
             var req = HttpClient.Post(url, data.Bytes(), 10000, "application/x-www-form-urlencoded");       // POST 请求.
@@ -86,14 +86,14 @@ namespace Data
             var body = response.GetProperty("Body");
             if (!body) throw new Exception("响应体中没有 Body 节点。");
 
-            var parse = ClockUtility.Parse(body["ModuleManufDate"]);
-            if (parse == null) throw new Exception($"日期【{body["ModuleManufDate"]}】无效。");
+            var date = ClockUtility.Parse(body["ModuleManufDate"]);
+            if (date == null) throw new Exception($"日期【{body["ModuleManufDate"]}】无效。");
 
             var module = new ModuleObj();
             module.ModuleID = body["SerialNo"];
             module.ProductType = body["ModuleType"];
-            module.ModuleDate = parse.Value;
-            module.CellDate = parse.Value;
+            module.ModuleDate = date.Value;
+            module.CellDate = date.Value;
             module.FF = body["FF"].Double();
 
             module.Vpm = body["Vmp"].Double();

@@ -36,13 +36,13 @@ namespace Data
                 client.RequestContentType = "text/xml";     // 内容类型.
                 client.RequestData = request.Bytes();      // 数据内容.
 
-                var success = client.Send(true);
+                var exception = client.Send(true);
 
                 // 无法建立连接。
-                if (success != null)
+                if (exception != null)
                 {
-                    Logger.Write("DataClientZL", "Shangyang", nameof(GetLotEDPByLotID), success.GetType().Name, success.Message);
-                    throw success;
+                    Logger.Write("DataClientZL", "Shangyang", nameof(GetLotEDPByLotID), exception.GetType().Name, exception.Message);
+                    throw exception;
                 }
 
                 // 正常响应。
@@ -101,12 +101,12 @@ namespace Data
                 client.RequestContentType = "text/xml";    // 内容类型.
                 client.RequestData = request.Bytes();      // 数据内容.
 
-                var success = client.Send(true);
+                var exception = client.Send(true);
 
                 // 无法建立连接。
-                if (success != null)
+                if (exception != null)
                 {
-                    Logger.Write("DataClientZL", "Shangyang", nameof(RFIDUploadResult), success.GetType().Name, success.Message);
+                    Logger.Write("DataClientZL", "Shangyang", nameof(RFIDUploadResult), exception.GetType().Name, exception.Message);
                 }
 
                 // 正常响应。

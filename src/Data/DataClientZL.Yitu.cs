@@ -144,12 +144,12 @@ namespace Data
                 client.RequestContentType = "application/xml"; // 内容类型.
                 client.RequestData = request.Bytes();      // 数据内容.
 
-                var success = client.Send(true);
+                var exception = client.Send(true);
 
                 // 无法建立连接。
-                if (success != null)
+                if (exception != null)
                 {
-                    Logger.Write("DataClientZL", "Yitu", nameof(UploadResult), success.GetType().Name, success.Message);
+                    Logger.Write("DataClientZL", "Yitu", nameof(UploadResult), exception.GetType().Name, exception.Message);
                 }
 
                 // 正常响应。

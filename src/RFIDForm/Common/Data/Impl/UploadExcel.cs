@@ -10,12 +10,12 @@ namespace RFIDForm.Common.Data.Impl
         public void upload(ModuleObj obj, CustomerConfig config)
         {
             string path = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory)+"\\"+ "RfidWriteLog_" + DateTime.Now.ToString("yyyyMMdd") + ".xlsx";
-            bool exits = !System.IO.File.Exists(path);
+            bool isNewFile = !System.IO.File.Exists(path);
             FileInfo newFile = new FileInfo(path);
             using (ExcelPackage package = new ExcelPackage(newFile))
             {
                 ExcelWorksheet worksheet;
-                if (exits)
+                if (isNewFile)
                 {
                      worksheet = package.Workbook.Worksheets.Add("Sheet1");
                     worksheet.Cells[1, 1].Value = "组件厂商";
