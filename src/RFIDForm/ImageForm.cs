@@ -39,7 +39,7 @@ namespace RFIDForm
                 if (CheckImageSize(ref width, ref height))
                 {
                     var original = pictureBox1.Image;
-                    pictureBox1.Image = (Image)new Bitmap(original, new Size(width, height));
+                    pictureBox1.Image = new Bitmap(original, new Size(width, height));
                     original.Dispose();
                 }
 

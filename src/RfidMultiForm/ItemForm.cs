@@ -71,7 +71,7 @@ namespace RfidMultiForm
 			// Each option gets a leading tab, and the first tab is then removed; e.g.
 			// {"a.txt","b.txt"} becomes "\ta.txt\tb.txt", then "a.txt\tb.txt".
 			foreach (string option in item.options){
-				textBoxOption.Text = textBoxOption.Text + '\t' + option;
+				textBoxOption.Text = textBoxOption.Text + Separator + option;
 			}
 			textBoxOption.Text =  Regex.Replace(textBoxOption.Text,@"^\t","");
 
@@ -137,7 +137,7 @@ namespace RfidMultiForm
 					// Each name is put in front of the existing text, so several files end up in
 					// reverse order. If the box was empty, a trailing tab remains, and splitting
 					// it gives an empty last option.
-					textBoxOption.Text = filename + '\t' + textBoxOption.Text ;
+					textBoxOption.Text = filename + Separator + textBoxOption.Text ;
 				}
 				Match match = Regex.Match(openFileDialog.FileName,@"(.*)\\(.*)$");
 				if (match.Success) lastDirectory =  match.Groups[1].Value;

@@ -226,10 +226,9 @@ namespace RfidMultiForm
 					ushort iso_dataLength = BitConverter.ToUInt16(rxBytes,7);
 					
 					ushort dsfId_afiVerBlockSize = BitConverter.ToUInt16(rxBytes,9);
-					int tagCount = 0;
 					// After 13 bytes of overhead, each tag takes ten bytes from offset 10: status,
 					// DSFID, then an 8-byte id. For example, 33 bytes gives (33-13)/10 = 2 tags.
-					tagCount = (rxBytes.Length - 13)/10;
+					int tagCount = (rxBytes.Length - 13)/10;
 					rfidDatas = new RfidData[tagCount];
 					for(int i = 0; i < tagCount; i++){
 						rfidDatas[i].status = rxBytes[10 + i*10];
